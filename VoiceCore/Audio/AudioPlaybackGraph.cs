@@ -1,0 +1,69 @@
+using NAudio.Wave;
+using VoiceCore.Effects;
+
+namespace VoiceCore.Audio
+{
+    /// <summary>
+    /// Plays a loaded .wav or .mp3 through an effect chain on the default output device. The
+    /// device is opened by Play, so a clip loads on a machine without one.
+    /// </summary>
+    public class AudioPlaybackGraph
+    {
+        private readonly EffectChain effects;
+        private AudioFileReader reader;
+        private IWavePlayer player;
+
+        /// <summary>
+        /// What playback reads: the clip's format, every sample through the enabled effects.
+        /// </summary>
+        public EffectStream outStream;
+
+        public AudioPlaybackGraph(EffectChain effects)
+        {
+            this.effects = effects;
+        }
+
+        public bool FileLoaded => reader != null;
+
+        /// <summary>
+        /// Throws when the file can't be opened, and then keeps what was loaded before.
+        /// </summary>
+        public void LoadFile(string fileName)
+        {
+            var opened = new AudioFileReader(fileName);
+            Stop();
+            player?.Dispose();
+            player = null;
+            reader?.Dispose();
+            reader = opened;
+            effects.SampleRate = reader.WaveFormat.SampleRate;
+            outStream = new EffectStream(effects, reader);
+        }
+
+        /// <summary>
+        /// Starts the loaded clip from the beginning, unless it is already playing.
+        /// </summary>
+        public void Play()
+        {
+            if (reader == null)
+            {
+                return;
+            }
+            if (player == null)
+            {
+                player = new WaveOutEvent();
+                player.Init(outStream);
+            }
+            if (player.PlaybackState != PlaybackState.Playing)
+            {
+                reader.Position = 0;
+                player.Play();
+            }
+        }
+
+        public void Stop()
+        {
+            player?.Stop();
+        }
+    }
+}
