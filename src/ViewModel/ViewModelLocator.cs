@@ -1,6 +1,5 @@
 using CommonServiceLocator;
 using GalaSoft.MvvmLight.Ioc;
-using GalaSoft.MvvmLight.Platform;
 
 namespace VoiceChanger.ViewModel
 {

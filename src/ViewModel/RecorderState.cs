@@ -1,0 +1,9 @@
+namespace VoiceChanger.ViewModel
+{
+    public enum RecorderState
+    {
+        NotRecording,
+        Recording,
+        Paused
+    }
+}
