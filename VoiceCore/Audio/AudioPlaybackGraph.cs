@@ -10,6 +10,7 @@ namespace VoiceCore.Audio
     public class AudioPlaybackGraph
     {
         private readonly EffectChain effects;
+        private string fileName;
         private AudioFileReader reader;
         private IWavePlayer player;
 
@@ -23,7 +24,7 @@ namespace VoiceCore.Audio
             this.effects = effects;
         }
 
-        public bool FileLoaded => reader != null;
+        public bool FileLoaded => fileName != null;
 
         /// <summary>
         /// Throws when the file can't be opened, and then keeps what was loaded before.
@@ -32,9 +33,12 @@ namespace VoiceCore.Audio
         {
             var opened = new AudioFileReader(fileName);
             Stop();
-            player?.Dispose();
-            player = null;
-            reader?.Dispose();
+            this.fileName = fileName;
+            Open(opened);
+        }
+
+        private void Open(AudioFileReader opened)
+        {
             reader = opened;
             effects.SampleRate = reader.WaveFormat.SampleRate;
             outStream = new EffectStream(effects, reader);
@@ -45,12 +49,16 @@ namespace VoiceCore.Audio
         /// </summary>
         public void Play()
         {
-            if (reader == null)
+            if (fileName == null)
             {
                 return;
             }
             if (player == null)
             {
+                if (reader == null)
+                {
+                    Open(new AudioFileReader(fileName));
+                }
                 player = new WaveOutEvent();
                 player.Init(outStream);
             }
@@ -61,9 +69,16 @@ namespace VoiceCore.Audio
             }
         }
 
+        /// <summary>
+        /// Stops playback and closes the file, so that the save path can read and tag it; the clip
+        /// stays loaded and Play opens it again.
+        /// </summary>
         public void Stop()
         {
-            player?.Stop();
+            player?.Dispose();
+            player = null;
+            reader?.Dispose();
+            reader = null;
         }
     }
 }

@@ -17,9 +17,13 @@ namespace VoiceCore.Audio
         {
             this.effects = effects;
             this.source = source;
+            WaveFormat = source.WaveFormat;
         }
 
-        public WaveFormat WaveFormat => source.WaveFormat;
+        /// <summary>
+        /// The clip's format; it stays readable after the clip is closed.
+        /// </summary>
+        public WaveFormat WaveFormat { get; }
 
         public int Read(float[] buffer, int offset, int count)
         {

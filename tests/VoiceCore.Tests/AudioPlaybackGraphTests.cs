@@ -148,6 +148,20 @@ namespace VoiceCore.Tests
         }
 
         [Fact]
+        public void StopClosesTheFileForTheSavePathAndKeepsTheClipLoaded()
+        {
+            string path = WriteWav(8000, new float[800]);
+            var graph = new AudioPlaybackGraph(new EffectChain());
+            graph.LoadFile(path);
+            Assert.Throws<IOException>(() => File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose());
+
+            graph.Stop();
+            File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+            Assert.True(graph.FileLoaded);
+            Assert.Equal(8000, graph.outStream.WaveFormat.SampleRate);
+        }
+
+        [Fact]
         public void LoadingAMissingFileThrowsAndLeavesNothingLoaded()
         {
             var graph = new AudioPlaybackGraph(new EffectChain());
