@@ -754,6 +754,8 @@ namespace VoiceChanger.ViewModel
                     if (UserAccountHelper.DefaultAccount.CurrentLoginStatus == LoginStatus.Online)
                     {
                         string file = Path.Combine(SaveFolder, SaveFileName);
+                        // Playback holds the recording open, and the tag below writes to it.
+                        audioPlaybackGraph?.Stop();
                         Changer(file);
                         var s = EncryptionExtension.AESEncryptedString(UserAccountHelper.DefaultAccount.User.UserName, "ENCRYPTION_KEY_PLACEHOLDER");
                         VoiceChanger.Help.MediaTags.SetsMediaFileLabels(file, s);
