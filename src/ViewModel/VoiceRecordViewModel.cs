@@ -106,7 +106,6 @@ namespace VoiceChanger.ViewModel
         /// </summary>
         public void DeviceChangeAction()
         {
-            int index = 0;
             List<AudioDeviceViewModel> AudioDevices = new List<AudioDeviceViewModel>();
             var devEnum = new MMDeviceEnumerator();
             foreach (var item1 in devEnum.EnumerateAudioEndPoints(DataFlow.Capture, DeviceState.All))
@@ -121,7 +120,7 @@ namespace VoiceChanger.ViewModel
                             AudioDeviceViewModel audioDevice = new AudioDeviceViewModel();
                             audioDevice.ThisDevice = item1;
                             audioDevice.Description = item1.FriendlyName;
-                            audioDevice.Index = index++;
+                            audioDevice.Index = i;
                             AudioDevices.Add(audioDevice);
                         }
                     }
