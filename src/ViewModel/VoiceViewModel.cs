@@ -798,7 +798,7 @@ namespace VoiceChanger.ViewModel
                     // Playback is stopped so the worker does not share the effect state with the
                     // live graph while it renders the file.
                     audioPlaybackGraph?.Stop();
-                    Task.Run(async () =>
+                    var conversion = Task.Run(async () =>
                     {
                         string filename;
                         using (var reader = new AudioFileReader(filePath))
@@ -839,10 +839,18 @@ namespace VoiceChanger.ViewModel
                             waiting.Close();
                         });
                     });
+                    // A failed conversion closes the dialog too, and shows its error instead of
+                    // tagging.
+                    conversion.ContinueWith(t => Application.Current.Dispatcher.Invoke(() => waiting.Close()), TaskContinuationOptions.OnlyOnFaulted);
 
                     // Blocks until the worker closes the dialog, so the tag is written only after
-                    // the file exists. If the worker throws, the dialog is never closed.
+                    // the file exists.
                     waiting.ShowDialog();
+                    if (conversion.IsFaulted)
+                    {
+                        MessageBox.Show(conversion.Exception.InnerException.Message);
+                        return;
+                    }
                     VoiceChanger.Help.MediaTags.SetsMediaFileLabels(filePath, encodeingStr);
                 }
             }
