@@ -172,9 +172,11 @@ namespace VoiceChanger.ViewModel
                 else
                 {
                     CreateWaveInDevice();
-                    // Device creation failed, so no file is created.
+                    // Device creation failed, so no file is created and the start button comes back.
                     if (captureDevice == null)
                     {
+                        StartRecord = true;
+                        PauseRecord = false;
                         return;
                     }
                     try
@@ -193,10 +195,12 @@ namespace VoiceChanger.ViewModel
                     catch (Exception ex)
                     {
 
-                        // On failure, capture is stopped and the writer reference dropped before
-                        // the error is shown.
+                        // On failure, capture is stopped, the writer reference dropped and the
+                        // start button brought back before the error is shown.
                         Stop();
                         captureWriter = null;
+                        StartRecord = true;
+                        PauseRecord = false;
                         MessageBox.Show(ex.Message + "\r\n" + ex.StackTrace);
                     }
                 }
@@ -212,6 +216,9 @@ namespace VoiceChanger.ViewModel
             {
                 captureWriter = null;
                 Stop();
+                // The start command shows the error, and neither records the state nor starts
+                // the timer.
+                throw;
             }
         }
         /// <summary>
