@@ -214,6 +214,8 @@ namespace VoiceChanger.ViewModel
             }
             catch (Exception ex)
             {
+                // The device never started, so no RecordingStopped closes the file: it is closed here.
+                captureWriter?.Dispose();
                 captureWriter = null;
                 Stop();
                 // The start command shows the error, and neither records the state nor starts
