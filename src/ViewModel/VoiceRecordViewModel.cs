@@ -277,11 +277,13 @@ namespace VoiceChanger.ViewModel
         private void OnRecordingStopped(object sender, StoppedEventArgs e)
         {
             // Disposing the writer writes the final lengths into the WAV header. Nulling both
-            // fields means the next start creates a new device and file.
+            // fields and leaving the paused state means the next start creates a new device and
+            // file.
             captureWriter?.Dispose();
             captureWriter = null;
             captureDevice?.Dispose();
             captureDevice = null;
+            recorderState = RecorderState.NotRecording;
         }
         private void OnDataAvailable(object sender, WaveInEventArgs e)
         {
