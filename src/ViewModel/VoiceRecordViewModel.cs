@@ -336,7 +336,11 @@ namespace VoiceChanger.ViewModel
                 stopwatch = new Stopwatch();
                 stopwatch.Start();
                 cancellationToken = new CancellationTokenSource();
-                while (!cancellationToken.IsCancellationRequested)
+                // A new recording replaces both fields while this loop may still sleep, so the loop
+                // ends on its own token and stops its own stopwatch.
+                var token = cancellationToken;
+                var watch = stopwatch;
+                while (!token.IsCancellationRequested)
                 {
                     if (stopwatch.ElapsedMilliseconds >= (60 * 1000))
                     {
@@ -366,7 +370,7 @@ namespace VoiceChanger.ViewModel
                     }
                     Thread.Sleep(500);
                 }
-                stopwatch.Stop();
+                watch.Stop();
             }
             catch (Exception ex)
             {
