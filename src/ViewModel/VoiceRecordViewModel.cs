@@ -100,6 +100,7 @@ namespace VoiceChanger.ViewModel
         }
         private Stopwatch stopwatch;
         private RecorderState recorderState = RecorderState.NotRecording;
+        private bool reStartRecord = false;
         #endregion
         /// <summary>
         /// 设备监听事件
@@ -284,6 +285,11 @@ namespace VoiceChanger.ViewModel
             captureDevice?.Dispose();
             captureDevice = null;
             recorderState = RecorderState.NotRecording;
+            if (reStartRecord)
+            {
+                reStartRecord = false;
+                StartRecordCommand.Execute(null);
+            }
         }
         private void OnDataAvailable(object sender, WaveInEventArgs e)
         {
@@ -397,12 +403,15 @@ namespace VoiceChanger.ViewModel
         {
             get => new GalaSoft.MvvmLight.Command.RelayCommand(() =>
             {
-                // Stops the current capture, then starts a new timer loop with its own stopwatch.
+                // Stops the current capture, then starts a new recording with its own device, file
+                // and timer loop: at once when nothing is capturing, else once RecordingStopped has
+                // closed the old file and device.
+                reStartRecord = recorderState != RecorderState.NotRecording;
                 Stop();
-                Task.Run(() =>
+                if (!reStartRecord)
                 {
-                    StartAction();
-                });
+                    StartRecordCommand.Execute(null);
+                }
             }, false);
         }
         /// <summary>
