@@ -302,7 +302,7 @@ namespace VoiceChanger.ViewModel
                     captureWriter.Write(e.Buffer, 0, e.BytesRecorded);
                     byte[] buffer = e.Buffer;
                     long total = 0;
-                    for (int Index = 0; Index < buffer.Length; Index++)//for循环是求和
+                    for (int Index = 0; Index < e.BytesRecorded; Index++)//for循环是求和
                     {
                         total += buffer[Index] * buffer[Index];
                     }
