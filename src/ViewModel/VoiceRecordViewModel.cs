@@ -264,8 +264,11 @@ namespace VoiceChanger.ViewModel
                 // start command checks.
                 captureDevice = new WaveInEvent { DeviceNumber = SelectedAudioDevice.Index };
                 // Asks WaveIn to record in the mix format reported by a loopback capture of the
-                // default output device.
-                captureDevice.WaveFormat = new WasapiLoopbackCapture().WaveFormat;
+                // default output device, which is released once read.
+                using (var loopback = new WasapiLoopbackCapture())
+                {
+                    captureDevice.WaveFormat = loopback.WaveFormat;
+                }
                 captureDevice.DataAvailable += OnDataAvailable;
                 captureDevice.RecordingStopped += OnRecordingStopped;
             }
