@@ -784,6 +784,7 @@ namespace VoiceChanger.ViewModel
                     remind.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                     remind.Owner = Application.Current.MainWindow;
                     remind.ShowDialog();
+                    Application.Current.MainWindow.Topmost = false;
                     return;
                 }
                 else
