@@ -327,7 +327,7 @@ namespace VoiceChanger.ViewModel
             voiceRecord.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             voiceRecord.Owner = Application.Current.MainWindow;
             // The recording is expected at SaveFolder plus voiceRecord.FileName. The load waits
-            // 500 ms on a worker thread before opening it.
+            // 500 ms on a worker thread, then opens it on the UI thread that plays the graph.
             if (voiceRecord.ShowDialog() == true)
             {
                 AudioRecord();
@@ -335,7 +335,7 @@ namespace VoiceChanger.ViewModel
                 Task.Run(async () =>
                 {
                     await Task.Delay(500);
-                    audioPlaybackGraph?.LoadFile(Path.Combine(SaveFolder, SaveFileName));
+                    Application.Current.Dispatcher.Invoke(() => audioPlaybackGraph?.LoadFile(Path.Combine(SaveFolder, SaveFileName)));
                 });
             }
             voiceEnum = VoiceEnum.DefaultVoice;
