@@ -32,7 +32,7 @@ namespace VoiceChanger.ViewModel
         private bool isVoiceDefault = true;
         private bool login = false;
         private bool isNoEnable = false;
-        private bool isRecoreding = false;
+        private bool isRecording = false;
         private bool isAudioReader = false;
         private bool isChangerWaiting = true;
         private bool isChangerSuccess = false;
@@ -113,10 +113,10 @@ namespace VoiceChanger.ViewModel
             set => Set(ref isNoEnable, value);
         }
 
-        public bool IsRecoreding
+        public bool IsRecording
         {
-            get => isRecoreding;
-            set => Set(ref isRecoreding, value);
+            get => isRecording;
+            set => Set(ref isRecording, value);
         }
 
         public bool IsAudioReader
@@ -344,7 +344,7 @@ namespace VoiceChanger.ViewModel
         private void Return()
         {
             IsVoiceDefault = true;
-            IsRecoreding = false;
+            IsRecording = false;
             IsAudioReader = false;
             Messenger.Default.Send<object>(null, "CancelReturn");
         }
@@ -352,14 +352,14 @@ namespace VoiceChanger.ViewModel
         private void AudioReader()
         {
             IsVoiceDefault = false;
-            IsRecoreding = false;
+            IsRecording = false;
             IsAudioReader = true;
         }
 
         private void AudioRecord()
         {
             IsVoiceDefault = false;
-            IsRecoreding = true;
+            IsRecording = true;
             IsAudioReader = false;
         }
 
@@ -732,7 +732,7 @@ namespace VoiceChanger.ViewModel
                 {
                     // Stays empty when no clip is loaded and nothing is being recorded.
                     var loadFile = string.Empty;
-                    if (IsRecoreding)
+                    if (IsRecording)
                         loadFile = Path.Combine(SaveFolder, SaveFileName);
                     else if (IsAudioReader)
                         loadFile = AudioInfo.FilePath;
