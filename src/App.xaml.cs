@@ -10,7 +10,7 @@ namespace VoiceChanger {
 		/// </summary>
 		public static ViewModelLocator Locator { get; private set; }
 
-		public static Version PackageVesion => Assembly.GetExecutingAssembly().GetName().Version;
+		public static Version PackageVersion => Assembly.GetExecutingAssembly().GetName().Version;
 
 		protected override void OnStartup(StartupEventArgs e) {
 			// MainViewModel reads the distribution channel when it is built; 0 is no channel.

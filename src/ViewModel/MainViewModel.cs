@@ -31,7 +31,7 @@ namespace VoiceChanger.ViewModel
             get { return islogin; }
             set { islogin = value; RaisePropertyChanged("IsLogin"); }
         }
-        string version = App.PackageVesion.ToString();
+        string version = App.PackageVersion.ToString();
         public string Version
         {
             get { return version; }
@@ -58,7 +58,7 @@ namespace VoiceChanger.ViewModel
             get
             {
                 if (_loginCommand == null) _loginCommand = new RelayCommand(
-                    () => LoginMethond());
+                    () => LoginMethod());
                 return _loginCommand;
             }
             set { _loginCommand = value; }
@@ -97,7 +97,7 @@ namespace VoiceChanger.ViewModel
                 CustomServiceVisibility = Visibility.Collapsed;
             }
         }
-        public void LoginMethond()
+        public void LoginMethod()
         {
             UserAccountHelper.DefaultAccount.ShowLoginView();
         }

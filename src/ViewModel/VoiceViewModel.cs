@@ -49,7 +49,7 @@ namespace VoiceChanger.ViewModel
         private SuperPitch superPitch;
         private Delay delay;
         /// <summary>
-        /// Filled once in InitEffect, pitch sliders first and delay sliders after; Parametewrite
+        /// Filled once in InitEffect, pitch sliders first and delay sliders after; WriteParameters
         /// depends on that order for its fixed indices.
         /// </summary>
         private ObservableCollection<EffectSlider> effectSliders;
@@ -368,7 +368,7 @@ namespace VoiceChanger.ViewModel
         /// so they keep their current values. This needs at least 13 sliders, which exist only
         /// after InitEffect has built them.
         /// </summary>
-        private void Parametewrite(float cents,float ms1,float ms2,float dB1,float dB2,float ms3,float dB3,float dB4, float dB5, float dB6)
+        private void WriteParameters(float cents,float ms1,float ms2,float dB1,float dB2,float ms3,float dB3,float dB4, float dB5, float dB6)
         {
             effectSliders[1].SliderValue = cents;
             effectSliders[3].SliderValue = ms1;
@@ -393,7 +393,7 @@ namespace VoiceChanger.ViewModel
                     // method returns early, the preset is never applied.
                     InitEffect(() =>
                     {
-                        Parametewrite(0.00f, 50.00f, 20.00f, 0.00f, -120.00f, 0.00f, -5.00f, 0.00f, -6.00f, 0.00f);
+                        WriteParameters(0.00f, 50.00f, 20.00f, 0.00f, -120.00f, 0.00f, -5.00f, 0.00f, -6.00f, 0.00f);
                     });
                 });
             }
@@ -407,7 +407,7 @@ namespace VoiceChanger.ViewModel
                     voiceEnum = VoiceEnum.Minions;
                     InitEffect(() =>
                     {
-                        Parametewrite(10.00f, 100.00f, 10.00f, 0.00f, -120.00f, 30.00f, -1.00f, 1.00f, -50.00f, 0.00f);
+                        WriteParameters(10.00f, 100.00f, 10.00f, 0.00f, -120.00f, 30.00f, -1.00f, 1.00f, -50.00f, 0.00f);
                     });
                 });
             }
@@ -421,7 +421,7 @@ namespace VoiceChanger.ViewModel
                     voiceEnum = VoiceEnum.BoyVoice2;
                     InitEffect(() =>
                     {
-                        Parametewrite(3.00f, 50.00f, 20.00f, 0.00f, -120.00f, 0.00f, -5.00f, 0.00f, -6.00f, 0.00f);
+                        WriteParameters(3.00f, 50.00f, 20.00f, 0.00f, -120.00f, 0.00f, -5.00f, 0.00f, -6.00f, 0.00f);
                     });
                 });
             }
@@ -435,7 +435,7 @@ namespace VoiceChanger.ViewModel
                     voiceEnum = VoiceEnum.GirlVoice1;
                     InitEffect(() =>
                     {
-                        Parametewrite(-4.00f, 50.00f, 20.00f, 0.00f, -120.00f, 0.00f, -5.00f, 0.00f, -6.00f, 0.00f);
+                        WriteParameters(-4.00f, 50.00f, 20.00f, 0.00f, -120.00f, 0.00f, -5.00f, 0.00f, -6.00f, 0.00f);
                     });
                 });
             }
@@ -449,7 +449,7 @@ namespace VoiceChanger.ViewModel
                     voiceEnum = VoiceEnum.GirlVoice2;
                     InitEffect(() =>
                     {
-                        Parametewrite(2.00f, 50.00f, 20.00f, 0.00f, -120.00f, 50.00f, -5.00f, 0.00f, -6.00f, 0.00f);
+                        WriteParameters(2.00f, 50.00f, 20.00f, 0.00f, -120.00f, 50.00f, -5.00f, 0.00f, -6.00f, 0.00f);
                     });
                 });
             }
@@ -463,7 +463,7 @@ namespace VoiceChanger.ViewModel
                     voiceEnum = VoiceEnum.GirlVoice3;
                     InitEffect(() =>
                     {
-                        Parametewrite(0.00f, 50.00f, 20.00f, 0.00f, -120.00f, 1000.00f, -5.00f, 0.00f, -6.00f, 0.00f);
+                        WriteParameters(0.00f, 50.00f, 20.00f, 0.00f, -120.00f, 1000.00f, -5.00f, 0.00f, -6.00f, 0.00f);
                     });
                 });
             }
@@ -481,7 +481,7 @@ namespace VoiceChanger.ViewModel
                     voiceEnum = VoiceEnum.GirlVoice3;
                     InitEffect(() =>
                     {
-                        Parametewrite(-2.50f, 50.00f, 20.00f, 0.00f, -120.00f, 0.00f, -5.00f, 0.00f, -6.00f, 0.00f);
+                        WriteParameters(-2.50f, 50.00f, 20.00f, 0.00f, -120.00f, 0.00f, -5.00f, 0.00f, -6.00f, 0.00f);
                     });
                 });
             }
@@ -495,7 +495,7 @@ namespace VoiceChanger.ViewModel
                     voiceEnum = VoiceEnum.GirlVoice3;
                     InitEffect(() =>
                     {
-                        Parametewrite(-1.20f, 50.00f, 20.00f, 0.00f, -120.00f, 0.00f, -5.00f, 0.00f, -6.00f, 0.00f);
+                        WriteParameters(-1.20f, 50.00f, 20.00f, 0.00f, -120.00f, 0.00f, -5.00f, 0.00f, -6.00f, 0.00f);
                     });
                 });
             }
@@ -509,7 +509,7 @@ namespace VoiceChanger.ViewModel
                     voiceEnum = VoiceEnum.GirlVoice3;
                     InitEffect(() =>
                     {
-                        Parametewrite(1.00f, 50.00f, 20.00f, 0.00f, -120.00f, 100.00f, -5.00f, 0.00f, -6.00f, 0.00f);
+                        WriteParameters(1.00f, 50.00f, 20.00f, 0.00f, -120.00f, 100.00f, -5.00f, 0.00f, -6.00f, 0.00f);
                     });
                 });
             }
@@ -523,7 +523,7 @@ namespace VoiceChanger.ViewModel
                     voiceEnum = VoiceEnum.GirlVoice3;
                     InitEffect(() =>
                     {
-                        Parametewrite(-7.00f, 50.00f, 20.00f, 0.00f, -120.00f, 0.00f, -5.00f, 0.00f, -6.00f, 0.00f);
+                        WriteParameters(-7.00f, 50.00f, 20.00f, 0.00f, -120.00f, 0.00f, -5.00f, 0.00f, -6.00f, 0.00f);
                     });
                 });
             }
@@ -537,7 +537,7 @@ namespace VoiceChanger.ViewModel
                     voiceEnum = VoiceEnum.GirlVoice3;
                     InitEffect(() =>
                     {
-                        Parametewrite(3.00f, 100.00f, 40.00f, -10.00f, -120.00f, 0.00f, -5.00f, 0.00f, -6.00f, 0.00f);
+                        WriteParameters(3.00f, 100.00f, 40.00f, -10.00f, -120.00f, 0.00f, -5.00f, 0.00f, -6.00f, 0.00f);
                     });
                 });
             }
@@ -551,7 +551,7 @@ namespace VoiceChanger.ViewModel
                     voiceEnum = VoiceEnum.GirlVoice3;
                     InitEffect(() =>
                     {
-                        Parametewrite(6.00f, 50.00f, 20.00f, 0.00f, -120.00f, 0.00f, -5.00f, 0.00f, -6.00f, 0.00f);
+                        WriteParameters(6.00f, 50.00f, 20.00f, 0.00f, -120.00f, 0.00f, -5.00f, 0.00f, -6.00f, 0.00f);
                     });
                 });
             }
@@ -565,7 +565,7 @@ namespace VoiceChanger.ViewModel
                     voiceEnum = VoiceEnum.GirlVoice3;
                     InitEffect(() =>
                     {
-                        Parametewrite(8.00f, 50.00f, 20.00f, 0.00f, -120.00f, 20.00f, -5.00f, 0.00f, 5.00f, 1.00f);
+                        WriteParameters(8.00f, 50.00f, 20.00f, 0.00f, -120.00f, 20.00f, -5.00f, 0.00f, 5.00f, 1.00f);
                     });
                 });
             }
@@ -579,7 +579,7 @@ namespace VoiceChanger.ViewModel
                     voiceEnum = VoiceEnum.GirlVoice3;
                     InitEffect(() =>
                     {
-                        Parametewrite(0.00f, 50.00f, 20.00f, 0.00f, -120.00f, 50.00f, -5.00f, 0.00f, -6.00f, 0.00f);
+                        WriteParameters(0.00f, 50.00f, 20.00f, 0.00f, -120.00f, 50.00f, -5.00f, 0.00f, -6.00f, 0.00f);
                     });
                 });
             }
@@ -593,7 +593,7 @@ namespace VoiceChanger.ViewModel
                     voiceEnum = VoiceEnum.GirlVoice3;
                     InitEffect(() =>
                     {
-                        Parametewrite(3.00f, 50.00f, 20.00f, 0.00f, -120.00f, 5.00f, -5.00f, 0.00f, 0.00f, -5.00f);
+                        WriteParameters(3.00f, 50.00f, 20.00f, 0.00f, -120.00f, 5.00f, -5.00f, 0.00f, 0.00f, -5.00f);
                     });
                 });
             }
@@ -607,7 +607,7 @@ namespace VoiceChanger.ViewModel
                     voiceEnum = VoiceEnum.GirlVoice3;
                     InitEffect(() =>
                     {
-                        Parametewrite(2.50f, 100.00f, 20.00f, 1.00f, -100.00f, 0.00f, -5.00f, 0.00f, -6.00f, 0.00f);
+                        WriteParameters(2.50f, 100.00f, 20.00f, 1.00f, -100.00f, 0.00f, -5.00f, 0.00f, -6.00f, 0.00f);
                     });
                 });
             }
@@ -621,7 +621,7 @@ namespace VoiceChanger.ViewModel
                     voiceEnum = VoiceEnum.GirlVoice3;
                     InitEffect(() =>
                     {
-                        Parametewrite(0.00f, 50.00f, 20.00f, 0.00f, -120.00f, 40.00f, -5.00f, 0.00f, 5.00f, 1.00f);
+                        WriteParameters(0.00f, 50.00f, 20.00f, 0.00f, -120.00f, 40.00f, -5.00f, 0.00f, 5.00f, 1.00f);
                     });
                 });
             }
