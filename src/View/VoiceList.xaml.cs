@@ -14,15 +14,15 @@ namespace VoiceChanger.View {
 	using EasyPay;
 
 	public partial class VoiceList : UserControl {
-		private List<TextBlock> textlength;
+		private List<TextBlock> textBlocks;
 		public VoiceList() {
 			InitializeComponent();
 			// Only messages sent with the "CancelReturn" token reach this handler. It unchecks
 			// every CustomRadioButton inside this control.
 			Messenger.Default.Register<object>(this, "CancelReturn", obj => {
 				var all = TreeHelper.GetChildObjects<CustomRadioButton>(this, typeof(CustomRadioButton));
-				foreach(var key in all) {
-					key.IsChecked = false;
+				foreach(var radioButton in all) {
+					radioButton.IsChecked = false;
 				}
 			}, false);
 
@@ -36,58 +36,58 @@ namespace VoiceChanger.View {
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
 		private void VoiceList_Loaded(object sender, RoutedEventArgs e) {
-			// The list is rebuilt on every Loaded; sw reads it, so it must be filled first.
-			// OpenVipBtn is not part of it.
-			textlength = new List<TextBlock>();
-			textlength.Add(text1);
-			textlength.Add(text2);
-			textlength.Add(text3);
-			textlength.Add(text4);
-			textlength.Add(text5);
-			textlength.Add(text6);
-			textlength.Add(text7);
-			textlength.Add(text8);
-			textlength.Add(text9);
-			textlength.Add(text10);
-			textlength.Add(text11);
-			textlength.Add(text12);
-			textlength.Add(text13);
-			textlength.Add(text14);
-			textlength.Add(text15);
-			textlength.Add(text16);
-			textlength.Add(text17);
-			textlength.Add(text18);
+			// The list is rebuilt on every Loaded; FitTextSize reads it, so it must be filled
+			// first. OpenVipBtn is not part of it.
+			textBlocks = new List<TextBlock>();
+			textBlocks.Add(text1);
+			textBlocks.Add(text2);
+			textBlocks.Add(text3);
+			textBlocks.Add(text4);
+			textBlocks.Add(text5);
+			textBlocks.Add(text6);
+			textBlocks.Add(text7);
+			textBlocks.Add(text8);
+			textBlocks.Add(text9);
+			textBlocks.Add(text10);
+			textBlocks.Add(text11);
+			textBlocks.Add(text12);
+			textBlocks.Add(text13);
+			textBlocks.Add(text14);
+			textBlocks.Add(text15);
+			textBlocks.Add(text16);
+			textBlocks.Add(text17);
+			textBlocks.Add(text18);
 
-			sw();
+			FitTextSize();
 		}
 		/// <summary>
 		/// 该方法会统计出最大的文本类的长度，然后将所有文本类的文字缩小，从而使其不会超出边框
 		/// </summary>
-		private void sw() {
+		private void FitTextSize() {
 
 			// The pairwise loop yields the longest Text length, e.g. lengths 3, 7, 16 give 16.
 			// With fewer than two blocks the inner loop never runs and max stays 0. A null Text
 			// throws.
 			int max = 0;
-			for(int z = 0; z < textlength.Count; z++) {
-				for(int i = z + 1; i < textlength.Count; i++) {
-					if(textlength[z].Text.Length>textlength[i].Text.Length) {
-						max = Math.Max(max, textlength[z].Text.Length);
+			for(int z = 0; z < textBlocks.Count; z++) {
+				for(int i = z + 1; i < textBlocks.Count; i++) {
+					if(textBlocks[z].Text.Length>textBlocks[i].Text.Length) {
+						max = Math.Max(max, textBlocks[z].Text.Length);
 					} else {
-						max = Math.Max(max, textlength[i].Text.Length);
+						max = Math.Max(max, textBlocks[i].Text.Length);
 					}
 				}
 			}
 			// Longest over 15 gives 8pt, 5 to 15 gives 9pt, and 4 or less keeps the XAML font
 			// size. Every block gets the same size.
 			if(max > 15) {
-				for(int z = 0; z < textlength.Count; z++) {
-					textlength[z].FontSize = 8;
+				for(int z = 0; z < textBlocks.Count; z++) {
+					textBlocks[z].FontSize = 8;
 				}
 			}
 			if(15 >= max && max > 4) {
-				for(int z = 0; z < textlength.Count; z++) {
-					textlength[z].FontSize = 9;
+				for(int z = 0; z < textBlocks.Count; z++) {
+					textBlocks[z].FontSize = 9;
 
 				}
 			}
