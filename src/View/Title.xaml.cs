@@ -17,7 +17,7 @@ namespace VoiceChanger.View {
 		public Title() {
 			InitializeComponent();
 			MouseDoubleClick += Title_MouseDoubleClick;
-			Loaded += MainWindow_Loaded;
+			Loaded += Title_Loaded;
 			EasyPay.UserAccountHelper.DefaultAccount.CurrentLoginStatusChanged += DefaultAccount_CurrentLoginStatusChanged;
 			EasyPay.UserAccountHelper.DefaultAccount.CurrentPrivilegeStatusChanged += DefaultAccount_CurrentPrivilegeStatusChanged;
 			// In the UWP environment the settings (More) button and the complaint toggle are
@@ -32,16 +32,16 @@ namespace VoiceChanger.View {
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		private void MainWindow_Loaded(object sender, RoutedEventArgs e) {
-			// Titlelogged sleeps for a second, so it runs on a worker thread to keep that pause
+		private void Title_Loaded(object sender, RoutedEventArgs e) {
+			// ShowLoginStatus sleeps for a second, so it runs on a worker thread to keep that pause
 			// off the UI thread.
-			System.Threading.Thread thread = new System.Threading.Thread(Titlelogged);
+			System.Threading.Thread thread = new System.Threading.Thread(ShowLoginStatus);
 			thread.Start();
 		}
 		/// <summary>
 		/// 用户账户状态
 		/// </summary>
-		private void Titlelogged() {
+		private void ShowLoginStatus() {
 			// The login status is read only after this one-second pause.
 			System.Threading.Thread.Sleep(1000);
 
@@ -80,9 +80,9 @@ namespace VoiceChanger.View {
 					OpenVipButton.Content = Application.Current.FindResource("OpenVip").ToString();
 				}
 			});
-			// Here Titlelogged runs on whichever thread raised the event, and that thread is
+			// Here ShowLoginStatus runs on whichever thread raised the event, and that thread is
 			// blocked for its one-second pause.
-			Titlelogged();
+			ShowLoginStatus();
 		}
 		/// <summary>
 		/// 改变用户按钮内容
