@@ -107,22 +107,22 @@ namespace VoiceChanger.ViewModel
         /// </summary>
         public void DeviceChangeAction()
         {
-            List<AudioDeviceViewModel> AudioDevices = new List<AudioDeviceViewModel>();
+            List<AudioDeviceViewModel> audioDevices = new List<AudioDeviceViewModel>();
             var devEnum = new MMDeviceEnumerator();
-            foreach (var item1 in devEnum.EnumerateAudioEndPoints(DataFlow.Capture, DeviceState.All))
+            foreach (var endpoint in devEnum.EnumerateAudioEndPoints(DataFlow.Capture, DeviceState.All))
             {
                 try
                 {
                     for (int i = 0; i < NAudio.Wave.WaveInEvent.DeviceCount; i++)
                     {
                         var caps = NAudio.Wave.WaveInEvent.GetCapabilities(i);
-                        if (item1.FriendlyName.StartsWith(caps.ProductName))
+                        if (endpoint.FriendlyName.StartsWith(caps.ProductName))
                         {
                             AudioDeviceViewModel audioDevice = new AudioDeviceViewModel();
-                            audioDevice.ThisDevice = item1;
-                            audioDevice.Description = item1.FriendlyName;
+                            audioDevice.ThisDevice = endpoint;
+                            audioDevice.Description = endpoint.FriendlyName;
                             audioDevice.Index = i;
-                            AudioDevices.Add(audioDevice);
+                            audioDevices.Add(audioDevice);
                         }
                     }
 
@@ -137,20 +137,20 @@ namespace VoiceChanger.ViewModel
                 // With no devices, a placeholder carrying the localized "no capture device" text
                 // keeps the list from being empty. AudioIsEnable stays false, and the placeholder
                 // has no ThisDevice.
-                if (AudioDevices.Count == 0)
+                if (audioDevices.Count == 0)
                 {
                     AudioDeviceViewModel audio = new AudioDeviceViewModel();
                     audio.Description = LanguageHelper.GetValue("NullCaptureDevice");
                     AudioIsEnable = false;
                     SelectedAudioDevice = audio;
-                    AudioDevices.Add(audio);
+                    audioDevices.Add(audio);
                 }
                 else
                 {
                     AudioIsEnable = true;
-                    SelectedAudioDevice = AudioDevices[0];
+                    SelectedAudioDevice = audioDevices[0];
                 }
-                AudioDeviceViewModels = new ObservableCollection<AudioDeviceViewModel>(AudioDevices);
+                AudioDeviceViewModels = new ObservableCollection<AudioDeviceViewModel>(audioDevices);
             });
         }
         /// <summary>
