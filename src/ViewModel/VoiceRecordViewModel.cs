@@ -303,14 +303,11 @@ namespace VoiceChanger.ViewModel
                 if (recorderState == RecorderState.Recording)
                 {
                     captureWriter.Write(e.Buffer, 0, e.BytesRecorded);
-                    byte[] buffer = e.Buffer;
                     long total = 0;
-                    for (int Index = 0; Index < e.BytesRecorded; Index++)//for循环是求和
+                    for (int i = 0; i < e.BytesRecorded; i++)//for循环是求和
                     {
-                        total += buffer[Index] * buffer[Index];
+                        total += e.Buffer[i] * e.Buffer[i];
                     }
-                    float mean = total / (float)e.BytesRecorded;
-                    int lSound = Math.Abs((int)(mean / 10000)) >> 1;
                     double amplitude = (double)total / e.BytesRecorded;
                     // This is 10·log10 of the mean squared byte value. The 43 threshold needs a
                     // mean square above about 19953 (10^4.3). A byte peaks at 65025 (255²), which
