@@ -757,8 +757,8 @@ namespace VoiceChanger.ViewModel
                         // Playback holds the recording open, and the tag below writes to it.
                         audioPlaybackGraph?.Stop();
                         Changer(file);
-                        var s = EncryptionExtension.AESEncryptedString(UserAccountHelper.DefaultAccount.User.UserName, "ENCRYPTION_KEY_PLACEHOLDER");
-                        VoiceChanger.Help.MediaTags.SetsMediaFileLabels(file, s);
+                        var encryptedUserName = EncryptionExtension.AESEncryptedString(UserAccountHelper.DefaultAccount.User.UserName, "ENCRYPTION_KEY_PLACEHOLDER");
+                        VoiceChanger.Help.MediaTags.SetsMediaFileLabels(file, encryptedUserName);
                     }
                     else
                     {
@@ -774,7 +774,7 @@ namespace VoiceChanger.ViewModel
             AnalysisManager.ReportCustomEvent("Save_ChangerFlie");
             if (UserAccountHelper.DefaultAccount.CurrentLoginStatus == LoginStatus.Online)
             {
-                var encodeingStr = EncryptionExtension.AESEncryptedString(UserAccountHelper.DefaultAccount.User.UserName, "ENCRYPTION_KEY_PLACEHOLDER");
+                var encryptedUserName = EncryptionExtension.AESEncryptedString(UserAccountHelper.DefaultAccount.User.UserName, "ENCRYPTION_KEY_PLACEHOLDER");
                 // Saving is refused until a file is loaded and a non-default preset has been
                 // picked.
                 if (!audioPlaybackGraph.FileLoaded || voiceEnum == VoiceEnum.DefaultVoice)
@@ -852,7 +852,7 @@ namespace VoiceChanger.ViewModel
                         MessageBox.Show(conversion.Exception.InnerException.Message);
                         return;
                     }
-                    VoiceChanger.Help.MediaTags.SetsMediaFileLabels(filePath, encodeingStr);
+                    VoiceChanger.Help.MediaTags.SetsMediaFileLabels(filePath, encryptedUserName);
                 }
             }
             else
