@@ -222,7 +222,7 @@ namespace VoiceChanger.ViewModel
                 {
                     voiceEnum = VoiceEnum.DefaultVoice;
                     string[] fileFilters = new string[] { ".mp3", ".wav" };
-                    if (!arg.Data.GetDataPresent(System.Windows.DataFormats.FileDrop)) return;                    
+                    if (!arg.Data.GetDataPresent(DataFormats.FileDrop)) return;                    
                     var files = (string[])arg.Data.GetData(DataFormats.FileDrop);
                     foreach(var item in files)
                     {
@@ -758,11 +758,11 @@ namespace VoiceChanger.ViewModel
                         audioPlaybackGraph?.Stop();
                         Changer(file);
                         var encryptedUserName = EncryptionExtension.AESEncryptedString(UserAccountHelper.DefaultAccount.User.UserName, "ENCRYPTION_KEY_PLACEHOLDER");
-                        VoiceChanger.Help.MediaTags.SetsMediaFileLabels(file, encryptedUserName);
+                        MediaTags.SetsMediaFileLabels(file, encryptedUserName);
                     }
                     else
                     {
-                        MessageBox.Show($"请先登录");
+                        MessageBox.Show("请先登录");
                     }
 
                 });
@@ -852,12 +852,12 @@ namespace VoiceChanger.ViewModel
                         MessageBox.Show(conversion.Exception.InnerException.Message);
                         return;
                     }
-                    VoiceChanger.Help.MediaTags.SetsMediaFileLabels(filePath, encryptedUserName);
+                    MediaTags.SetsMediaFileLabels(filePath, encryptedUserName);
                 }
             }
             else
             {
-                MessageBox.Show($"请先登录");
+                MessageBox.Show("请先登录");
             }
         }
 
@@ -887,17 +887,14 @@ namespace VoiceChanger.ViewModel
         /// </summary>
         private void Process(float[] buffer, int offset, int count)
         {
-            // Calculate the number of sample processing.
-            int length = count;
-
             // Process effects
             foreach (var item in effects.Where(e => e.Enabled))
             {
                 // Call the effect function outside the sample loop to avoid performance degradation caused by frequent function calls.
-                item.Block(length);
+                item.Block(count);
             }
 
-            for (int i = 0; i < length; i++)
+            for (int i = 0; i < count; i++)
             {
                 float sampleLeft = buffer[offset];
 
