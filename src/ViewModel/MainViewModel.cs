@@ -249,7 +249,7 @@ namespace VoiceChanger.ViewModel
             string lang = LanguageHelper.GetLanguage(LanguageHelper.Getlanguage);
             TitleModel = ProductService.GetTitleModel(lang);
 
-            List<string> _SupportLanguages = new List<string>()
+            List<string> supportLanguages = new List<string>()
             {
                 "zh-CN",
                 "ja-JP",
@@ -267,7 +267,7 @@ namespace VoiceChanger.ViewModel
             // The language is matched by prefix against the supported tags. For example, "pt"
             // becomes "pt-PT" and "en" becomes "en-US". None of the tags share a prefix, so their
             // order does not change the result.
-            lang = _SupportLanguages.Find(item => item.StartsWith(lang));
+            lang = supportLanguages.Find(item => item.StartsWith(lang));
             List<Product> list = new List<Product>();
             foreach (var item in productInfoModels)
             {
